@@ -1,0 +1,10 @@
+namespace BasedSpectate;
+
+/// <summary>
+/// Camera used while spectating; chosen by the StartMode setting.
+/// </summary>
+internal enum SpectateMode
+{
+    Vanilla,
+    Freecam
+}
