@@ -6,5 +6,6 @@ namespace BasedSpectate;
 internal enum SpectateMode
 {
     Vanilla,
-    Freecam
+    Freecam,
+    FirstPerson
 }

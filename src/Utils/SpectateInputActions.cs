@@ -40,6 +40,12 @@ internal class SpectateInputActions : LcInputActions
     internal static SpectateInputActions Instance { get; set; } = null!;
 
     /// <summary>
+    /// True only when the reset binding was created at load, guarding ResetFreecamAction, which has
+    /// no action otherwise.
+    /// </summary>
+    internal static bool HasFreecamResetAction { get; private set; }
+
+    /// <summary>
     /// Each id given here is the key OnAssetLoaded uses to look up the built action.
     /// </summary>
     public override void CreateInputActions(in InputActionMapBuilder builder)
@@ -110,6 +116,7 @@ internal class SpectateInputActions : LcInputActions
 
         // The config value is read when the bindings are built. OnAssetLoaded must see the same
         // value, because indexing the asset with an id that was never created throws.
+        HasFreecamResetAction = Config.EnableFreecamResetHotkey.Value;
         if (Config.EnableFreecamResetHotkey.Value)
         {
             builder.NewActionBinding()
