@@ -31,10 +31,9 @@ public class StartOfRound : MonoBehaviour
         blackSkyVolume.weight = 0f;
     }
 
+    /// <summary>The round's end; Instance keeps pointing at the destroyed round, which compares equal to null.</summary>
     public void OnDestroy()
     {
-        if (Instance == this)
-            Instance = null!;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
