@@ -77,5 +77,12 @@ void Step(string title, Action input, int frames = 1)
     Console.WriteLine($"== {title}");
     var text = hud.holdButtonToEndGameEarlyText.text;
     Console.WriteLine("   end-early text: " + (text.Length == 0 ? "(none)" : text.Replace("\n", "\n                   ")));
-    Console.WriteLine($"   spectate camera: {round.spectateCamera.transform.position}");
+    Console.WriteLine($"   spectate camera: {round.spectateCamera.transform.position}, view: {View()}");
 }
+
+// What the screen shows, read off the scene: whose camera, who moves it, and whose body is hidden.
+string View() =>
+    round.activeCamera != round.spectateCamera ? "Alice's own eyes"
+    : round.overrideSpectateCamera ? "free camera"
+    : other.thisPlayerModel.forceRenderingOff ? "first person, through Bob's eyes"
+    : "orbit around Bob";

@@ -105,7 +105,6 @@ namespace UnityEngine.InputSystem
 
     public struct InputBinding
     {
-        public string name;
         public string path;
         public string? overridePath;
         public string groups;

@@ -71,8 +71,6 @@ public struct Vector3(float x, float y, float z)
 public struct Quaternion
 {
     public Vector3 eulerAngles;
-
-    public static Quaternion Euler(float x, float y, float z) => new() { eulerAngles = new Vector3(x, y, z) };
 }
 
 public static class Mathf
