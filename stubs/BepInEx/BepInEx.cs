@@ -42,7 +42,7 @@ namespace BepInEx
             var metadata = GetType().GetCustomAttribute<BepInPlugin>()
                 ?? throw new InvalidOperationException($"{GetType()} has no BepInPlugin attribute");
             Logger = new ManualLogSource(metadata.Name);
-            Config = new ConfigFile(Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config", metadata.GUID + ".cfg"), false);
+            Config = new ConfigFile(Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config", metadata.GUID + ".cfg"));
         }
 
         protected ManualLogSource Logger { get; }

@@ -75,7 +75,7 @@ public class ConfigFile
     private readonly List<ConfigEntryBase> _entries = [];
 
     /// <summary>Reads the values already in the file at path.</summary>
-    public ConfigFile(string configPath, bool saveOnInit)
+    public ConfigFile(string configPath)
     {
         _path = configPath;
         var section = "";
@@ -87,9 +87,6 @@ public class ConfigFile
             else if (!text.StartsWith('#') && text.IndexOf('=') is var equals and > 0)
                 _stored[(section, text[..equals].Trim())] = text[(equals + 1)..].Trim();
         }
-
-        if (saveOnInit)
-            Save();
     }
 
     public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) where T : notnull =>

@@ -65,11 +65,23 @@ namespace LethalCompanyInputUtils.Api
         private InputActionType _type;
         private string _kbmPath = "";
 
-        public ActionBindingBuilder WithActionId(string id) => Set(() => _id = id);
+        public ActionBindingBuilder WithActionId(string id)
+        {
+            _id = id;
+            return this;
+        }
 
-        public ActionBindingBuilder WithActionType(InputActionType type) => Set(() => _type = type);
+        public ActionBindingBuilder WithActionType(InputActionType type)
+        {
+            _type = type;
+            return this;
+        }
 
-        public ActionBindingBuilder WithKbmPath(string path) => Set(() => _kbmPath = path);
+        public ActionBindingBuilder WithKbmPath(string path)
+        {
+            _kbmPath = path;
+            return this;
+        }
 
         public ActionBindingBuilder WithMouseControl(MouseControl control) => WithKbmPath("<Mouse>/" + ControlName(control));
 
@@ -79,12 +91,6 @@ namespace LethalCompanyInputUtils.Api
         public ActionBindingBuilder WithBindingName(string name) => this;
 
         public void Finish() => mapBuilder.Asset.Add(new InputAction(_id, _type, _kbmPath, KeyboardAndMouse));
-
-        private ActionBindingBuilder Set(Action set)
-        {
-            set();
-            return this;
-        }
 
         /// <summary>LeftButton is the control "leftButton".</summary>
         private static string ControlName(Enum control)

@@ -60,7 +60,7 @@ public static class Physics
     {
         hitInfo = default;
         var nearest = float.PositiveInfinity;
-        foreach (var box in GameObject.live.SelectMany(o => o.components.OfType<BoxCollider>()))
+        foreach (var box in Object.FindObjectsOfType<BoxCollider>())
         {
             if (Enter(ray, box) is { } distance && distance <= maxDistance && distance < nearest)
                 nearest = distance;
