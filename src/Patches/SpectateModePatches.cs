@@ -341,7 +341,7 @@ internal static class SpectateModePatches
         if (Config.ShowBrightnessHint.Value)
         {
             var brightnessHint =
-                $"[Shift + Scroll] Light: [{FreecamMode.CurrentBrightness:0} / {800f:0}]";
+                $"[Shift + Scroll] Light: [{FreecamMode.CurrentBrightness:0} / {FreecamMode.MaximumBrightness:0}]";
             hintText = string.IsNullOrEmpty(hintText) ? brightnessHint : hintText + '\n' + brightnessHint;
             lines++;
         }
