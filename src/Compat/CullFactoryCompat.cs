@@ -26,7 +26,7 @@ internal static class CullFactoryCompat
     [HarmonyPostfix]
     private static void PlayerControllerBLateUpdatePostfix(PlayerControllerB __instance)
     {
-        if ((!__instance.IsOwner || (__instance is not null && __instance.IsServer && !__instance.isHostPlayerObject)) &&
+        if ((!__instance.IsOwner || (__instance.IsServer && !__instance.isHostPlayerObject)) &&
             !__instance.isTestingPlayer)
         {
             return;

@@ -122,7 +122,7 @@ internal static class SpectateModePatches
     {
         // Only the controller this client drives, or a testing player, goes on; all others return
         // at once so they never touch the shared static state.
-        if ((!__instance.IsOwner || (__instance is not null && __instance.IsServer && !__instance.isHostPlayerObject)) &&
+        if ((!__instance.IsOwner || (__instance.IsServer && !__instance.isHostPlayerObject)) &&
             !__instance.isTestingPlayer)
         {
             return;
@@ -184,7 +184,7 @@ internal static class SpectateModePatches
 
         _freecam.UpdateBrightnessLights();
 
-        if (__instance.playersManager.overrideSpectateCamera | chatting || __instance.inSpecialInteractAnimation)
+        if (__instance.playersManager.overrideSpectateCamera || chatting || __instance.inSpecialInteractAnimation)
             return;
 
         var mouse = Mouse.current;
@@ -233,7 +233,7 @@ internal static class SpectateModePatches
     {
         // The game's own placement runs for other players' controllers, for a living player, and
         // while the spectate camera is overridden.
-        if ((!__instance.IsOwner || (__instance is not null && __instance.IsServer && !__instance.isHostPlayerObject)) &&
+        if ((!__instance.IsOwner || (__instance.IsServer && !__instance.isHostPlayerObject)) &&
             !__instance.isTestingPlayer || !__instance.isPlayerDead || __instance.playersManager.overrideSpectateCamera)
         {
             return true;
