@@ -40,10 +40,10 @@ internal static class CullFactoryCompat
             _ => false
         };
 
-        if (shouldDisableCulling && _cameraOptions == null!)
+        if (shouldDisableCulling && _cameraOptions == null)
         {
             _cameraOptions = __instance.playersManager.spectateCamera.GetComponent<CameraCullingOptions>();
-            if (_cameraOptions == null!)
+            if (_cameraOptions == null)
                 _cameraOptions = __instance.playersManager.spectateCamera.gameObject.AddComponent<CameraCullingOptions>();
         }
 
@@ -60,7 +60,7 @@ internal static class CullFactoryCompat
 
     private static void SetCullingDisabled(bool disabled)
     {
-        if (_cameraOptions == null!)
+        if (_cameraOptions == null)
         {
             _cameraOptions = null!;
             _spectateCullingDisabled = false;
