@@ -136,11 +136,11 @@ internal class FreecamMode : MonoBehaviour
         StartOfRound.Instance.blackSkyVolume.weight = intoSpace ? 1f : 0f;
 
         // Disable sun lights in Into Space
-        TimeOfDay todToDisableLights = TimeOfDay.Instance;
-        if (todToDisableLights.sunDirect != null && todToDisableLights.sunIndirect != null)
+        TimeOfDay timeOfDay = TimeOfDay.Instance;
+        if (timeOfDay.sunDirect != null && timeOfDay.sunIndirect != null)
         {
-            todToDisableLights.sunDirect.enabled = !intoSpace;
-            todToDisableLights.sunIndirect.enabled = !intoSpace;
+            timeOfDay.sunDirect.enabled = !intoSpace;
+            timeOfDay.sunIndirect.enabled = !intoSpace;
         }
 
         // Lighting and culling above still update while chat, the terminal or the menu is open,
