@@ -11,7 +11,6 @@ using BepInEx;
 using BepInEx.Bootstrap;
 using BepInEx.Logging;
 using HarmonyLib;
-using LethalCompanyInputUtils;
 using System.Runtime.CompilerServices;
 
 namespace BasedSpectate;

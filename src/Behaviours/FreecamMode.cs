@@ -1,5 +1,3 @@
-using System;
-using System.Runtime.CompilerServices;
 using BasedSpectate.Utils;
 using GameNetcodeStuff;
 using UnityEngine;

@@ -9,7 +9,6 @@
 using CullFactory.Behaviours.API;
 using GameNetcodeStuff;
 using HarmonyLib;
-using UnityEngine;
 
 namespace BasedSpectate.Compat;
 

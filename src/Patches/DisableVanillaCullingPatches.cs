@@ -6,11 +6,8 @@
  */
 using BasedSpectate.Behaviours;
 using DunGen;
-using GameNetcodeStuff;
 using HarmonyLib;
 using System.Collections.Generic;
-using Unity.Netcode;
-using UnityEngine;
 
 namespace BasedSpectate.Patches;
 

@@ -6,9 +6,7 @@
  * were changed, so StopFollowing, also reached by passing null to Follow, undoes only those
  * changes and resets all state.
  */
-using DigitalRuby.ThunderAndLightning;
 using GameNetcodeStuff;
-using HarmonyLib;
 using UnityEngine;
 using System.Collections.Generic;
 

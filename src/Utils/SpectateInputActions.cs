@@ -8,7 +8,6 @@
  * the keyboard.
  */
 using System;
-using BasedSpectate.Patches;
 using LethalCompanyInputUtils.Api;
 using LethalCompanyInputUtils.BindingPathEnums;
 using UnityEngine.InputSystem;

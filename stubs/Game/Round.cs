@@ -153,9 +153,3 @@ namespace DunGen
 
     public class Door : MonoBehaviour;
 }
-
-namespace DigitalRuby.ThunderAndLightning
-{
-    /// <summary>FirstPersonMode imports this namespace; nothing in it is called.</summary>
-    public static class ThunderAndLightningNamespace;
-}
